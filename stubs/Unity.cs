@@ -77,10 +77,9 @@ public class AnimationCurve {
 public class AudioSource : Component {
     public AudioClip clip, lastOneShot;
     public int timeSamples;
-    public float volume = 1f, pitch = 1f, maxDistance = 500f, dopplerLevel = 1f;
+    public float volume = 1f, pitch, maxDistance = 500f, dopplerLevel = 1f;
     public bool loop;
     private bool played;
-    private readonly AnimationCurve rolloff = new AnimationCurve();
 
     // Without looping, a clip ends when timeSamples reaches its length.
     public bool isPlaying => played && clip != null && (loop || timeSamples < clip.samples);
@@ -88,7 +87,7 @@ public class AudioSource : Component {
     public void Play() => played = true;
     public void Stop() => played = false;
     public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
-    public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => rolloff;
+    public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => new AnimationCurve();
 }
 
 public class AssetBundle : Object {
