@@ -84,6 +84,11 @@ public class BoomboxTests : IDisposable {
         EndSong(follower);
         Assert.Same(host.boomboxAudio.clip, follower.boomboxAudio.clip);
         Assert.Equal(100, follower.boomboxAudio.timeSamples);
+
+        // The host draws the next song while the follower's old one still runs.
+        EndSong(host);
+        follower.Update();
+        Assert.Same(host.boomboxAudio.clip, follower.boomboxAudio.clip);
     }
 
     [Fact]

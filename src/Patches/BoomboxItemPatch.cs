@@ -69,7 +69,8 @@ class BoomboxItemPatch {
         if (__instance == hostBoombox) {
             __instance.boomboxAudio.volume = 1f;
         } else if (hostBoombox != null && hostBoombox.isPlayingMusic) {
-            // Followers copy the host's sample position every frame to stay in step.
+            // Followers take the host's clip and copy its sample position every frame to stay in step.
+            if (__instance.isPlayingMusic && __instance.boomboxAudio.clip != hostBoombox.boomboxAudio.clip) SyncBoombox(__instance, hostBoombox);
             __instance.boomboxAudio.timeSamples = hostBoombox.boomboxAudio.timeSamples;
 
             float currentDist = Vector3.Distance(__instance.gameObject.transform.position, hostBoombox.gameObject.transform.position);
@@ -122,7 +123,6 @@ class BoomboxItemPatch {
     }
 
     [HarmonyPatch("StartMusic")]
-    [HarmonyReversePatch]
     [HarmonyPrefix]
     private static bool StartMusic_Prefix(object[] __args, BoomboxItem __instance) {
         
