@@ -47,7 +47,7 @@ class BoomboxItemPatch {
     static void Update_Postfix(BoomboxItem __instance) {
         PlayerControllerB player = __instance.playerHeldBy;
         if (player != null) {
-            if (__instance.playerHeldBy.carryWeight > 1f) {
+            if (player.carryWeight > 1f) {
                 player.carryWeight = 1f;
             }
 
@@ -76,7 +76,7 @@ class BoomboxItemPatch {
             float currentDist = Vector3.Distance(__instance.gameObject.transform.position, hostBoombox.gameObject.transform.position);
             // With maxDistance 35 and the boxes 10 units apart, normalized is 0.57 and the host's
             // rolloff curve is read at 0.43. From 17.5 units on it is read at 0.
-            float normalized = Mathf.Clamp01((currentDist / (hostBoombox.boomboxAudio.maxDistance) * 2));
+            float normalized = Mathf.Clamp01(currentDist / hostBoombox.boomboxAudio.maxDistance * 2);
             float volume = hostBoombox.boomboxAudio.GetCustomCurve(AudioSourceCurveType.CustomRolloff).Evaluate(1f - normalized);
 
             __instance.boomboxAudio.volume = Mathf.Clamp01(volume);
