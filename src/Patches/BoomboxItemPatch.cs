@@ -21,7 +21,7 @@ class BoomboxItemPatch {
     /// Each access searches the scene anew and keeps only boxes playing music. The host is the
     /// first of these in search order, not the box named as host.
     /// </summary>
-    private static BoomboxItem[] boomboxes => UnityEngine.Object.FindObjectsOfType<BoomboxItem>()?.Where((box) => box.isPlayingMusic)?.ToArray();
+    private static BoomboxItem[] boomboxes => UnityEngine.Object.FindObjectsOfType<BoomboxItem>()?.Where((box) => box.isPlayingMusic).ToArray();
     private static BoomboxItem hostBoombox => boomboxes?.FirstOrDefault((box) => box.isPlayingMusic);
 
     private const string hostBoxName = "Boombox_host";
