@@ -165,14 +165,14 @@ class BoomboxItemPatch {
         return false;
     }
 
-    private static void SyncBoomboxes(BoomboxItem[] boomboxes, BoomboxItem boomBox) {
+    private static void SyncBoomboxes(BoomboxItem[] boomboxes, BoomboxItem hostBox) {
         foreach (BoomboxItem otherBox in boomboxes) {
-            if (otherBox == boomBox) {
+            if (otherBox == hostBox) {
                 continue;
             }
 
             if (otherBox.isPlayingMusic) {
-                SyncBoombox(otherBox, boomBox);
+                SyncBoombox(otherBox, hostBox);
                 MetalCompanyBase.mls.LogMessage("Synced boombox to host.");
             }
         }
